@@ -1,0 +1,7 @@
+namespace OblaLia.XMLLibrary
+{
+    public interface ISaveableWithFileName : ISaveable
+    {
+        string FileName { get; set; }
+    }
+}

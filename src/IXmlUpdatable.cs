@@ -1,0 +1,7 @@
+namespace OblaLia.XMLLibrary
+{
+    public interface IXmlUpdatable : IExtendedXmlSerializable
+    {
+        void UpdateDataFromXml();
+    }
+}
