@@ -43,7 +43,7 @@ namespace OblaLia.XMLLibrary
                                 string[] subStrings = attribute.Value.Split(new char[] { ':' });
                                 if (subStrings.Any())
                                 {
-                                    var type = Type.GetType(subStrings[0]);
+                                    var type = Type.GetType(subStrings[0], ResolveAssembly, ResolveType);
 
                                     if (type != null)
                                     {
@@ -102,7 +102,7 @@ namespace OblaLia.XMLLibrary
                             if (valForProperty is System.Collections.IList)
                             {
 
-                                foreach (XmlNode childNode in xmlNode.ChildNodes)
+                                foreach (XmlNode childNode in node.ChildNodes)
                                 {
                                     if (childNode.Name == CollectionElementAttribute)
                                     {
@@ -152,7 +152,7 @@ namespace OblaLia.XMLLibrary
                 new List<KeyValuePair<object, string>>();
 
             foreach (PropertyInfo property in Obj.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetProperty)
-                .Where(x => x.CanRead && x.CanWrite && !excludedProperties.Contains(x.Name))
+                .Where(x => x.CanRead && x.CanWrite && x.GetIndexParameters().Length == 0 && !excludedProperties.Contains(x.Name))
                 )
             {
                 object value = property.GetValue(Obj, null);
@@ -196,6 +196,7 @@ namespace OblaLia.XMLLibrary
                 if (childPair.Key is IExtendedXmlSerializable)
                 {
                     writer.WriteStartElement(childPair.Value);
+                    writer.WriteAttributeString(TypeAttribute, childPair.Key.GetType().ToString() + ", " + childPair.Key.GetType().Assembly.GetName());
                     (childPair.Key as IExtendedXmlSerializable).WriteXml(writer);
                     writer.WriteEndElement();
                 }
@@ -210,6 +211,12 @@ namespace OblaLia.XMLLibrary
                         Save(writer, childPair.Key, childPair.Value, newSaved);
                     }
                 }
+            }
+
+            if (Obj is System.Collections.IList)
+            {
+                foreach (object item in (Obj as System.Collections.IList))
+                    Save(writer, item, CollectionElementAttribute, savedElements);
             }
 
             writer.WriteEndElement();
@@ -228,7 +235,11 @@ namespace OblaLia.XMLLibrary
         {
             string[] split = typeName.Split(new char[] { ',' });
             if (split.Length > 0)
+            {
+                if (assembly == null)
+                    return AppDomain.CurrentDomain.GetAssemblies().Select(x => x.GetType(split[0])).FirstOrDefault(x => x != null);
                 return assembly.GetTypes().FirstOrDefault(x => x.FullName == split[0]);
+            }
             return null;
         }
     }
