@@ -53,10 +53,17 @@ namespace OblaLia.XMLLibrary
                                         object result = null;
                                         if (type.IsPrimitive)
                                         {
-                                            double resultNumeric;
-                                            if (double.TryParse(value, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out resultNumeric))
+                                            try
                                             {
-                                                result = Convert.ChangeType(resultNumeric, type);
+                                                result = Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+                                            }
+                                            catch
+                                            {
+                                                double resultNumeric;
+                                                if (double.TryParse(value, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out resultNumeric))
+                                                {
+                                                    result = Convert.ChangeType(resultNumeric, type);
+                                                }
                                             }
                                         }
 
@@ -180,10 +187,10 @@ namespace OblaLia.XMLLibrary
                                                         propertyElements.Where(y => y.Key is string || y.Key.GetType().IsPrimitive || y.Key is Enum))
             {
                 var element = description;
-                if (element.Key.GetType().IsPrimitive && element.Key is IConvertible)
+                if (element.Key.GetType().IsPrimitive && element.Key is IConvertible && !(element.Key is char || element.Key is long || element.Key is ulong))
                     writer.WriteAttributeString(element.Value, element.Key.GetType().ToString() + ":" + ((double)Convert.ChangeType(element.Key, typeof(double))).ToString(System.Globalization.CultureInfo.InvariantCulture));
                 else
-                    writer.WriteAttributeString(element.Value, element.Key.GetType().ToString() + ":" + element.Key.ToString());
+                    writer.WriteAttributeString(element.Value, element.Key.GetType().ToString() + ":" + Convert.ToString(element.Key, System.Globalization.CultureInfo.InvariantCulture));
             }
 
             //Writing children

@@ -51,6 +51,8 @@ namespace OblaLia.XMLLibrary.Tests
         public int Age { get; set; }
         public double Height { get; set; }
         public bool Active { get; set; }
+        public char Initial { get; set; }
+        public long Id { get; set; }
         public Mood Mood { get; set; }
         public Address Home { get; set; }
         public List<Address> Places { get; set; }
@@ -96,6 +98,8 @@ namespace OblaLia.XMLLibrary.Tests
                 Age = 41,
                 Height = 1.75,
                 Active = true,
+                Initial = 'A',
+                Id = 9007199254740993,
                 Mood = Mood.Angry,
                 Home = new Address { Street = "Main Street", Number = 7 },
                 Places = new List<Address> { new Address { Street = "First", Number = 1 }, new Address { Street = "Second", Number = 2 } },
@@ -113,6 +117,8 @@ namespace OblaLia.XMLLibrary.Tests
             Assert.Equal(41, read.Age);
             Assert.Equal(1.75, read.Height);
             Assert.True(read.Active);
+            Assert.Equal('A', read.Initial);
+            Assert.Equal(9007199254740993, read.Id);
             Assert.Equal(Mood.Angry, read.Mood);
             Assert.Equal("Main Street", read.Home.Street);
             Assert.Equal(7, read.Home.Number);
