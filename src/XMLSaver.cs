@@ -77,14 +77,20 @@ namespace OblaLia.XMLLibrary
                 return false;
             }
 
-            writer.WriteStartDocument();
-            writer.WriteStartElement(mainNode);
-            foreach (IXmlSerializable saver in xmlSavers)
+            try
             {
-                saver.WriteXml(writer);
+                writer.WriteStartDocument();
+                writer.WriteStartElement(mainNode);
+                foreach (IXmlSerializable saver in xmlSavers)
+                {
+                    saver.WriteXml(writer);
+                }
+                writer.WriteEndElement();
             }
-            writer.WriteEndElement();
-            writer.Close();
+            finally
+            {
+                writer.Close();
+            }
 
             PropertyChangedEventHandler hndlr2 = FileSaved;
             if (hndlr2 != null) hndlr2(this, new PropertyChangedEventArgs(fileName));
@@ -118,6 +124,8 @@ namespace OblaLia.XMLLibrary
             {
                 return false;
             }
+            if (node == null)
+                return false;
 
             foreach (IExtendedXmlSerializable saver in xmlSavers)
             {
@@ -164,6 +172,8 @@ namespace OblaLia.XMLLibrary
             {
                 return false;
             }
+            if (node == null)
+                return false;
 
             saver.ReadXml(node);
            
