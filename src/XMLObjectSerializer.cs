@@ -10,13 +10,12 @@ namespace OblaLia.XMLLibrary
     public class XMLObjectSerializer
     {
         public const string TypeAttribute = "Type";
-        const string CollectionElementAttribute = "CollectionElement";
+        const string CollectionElement = "CollectionElement";
 
         public XMLObjectSerializer() { }
 
         public object Read(XmlNode xmlNode, params object[] creationArguments)
         {
-            Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
             if (xmlNode.Attributes[TypeAttribute] != null)
             {
                 object obj;
@@ -111,7 +110,7 @@ namespace OblaLia.XMLLibrary
 
                                 foreach (XmlNode childNode in node.ChildNodes)
                                 {
-                                    if (childNode.Name == CollectionElementAttribute)
+                                    if (childNode.Name == CollectionElement)
                                     {
                                         try
                                         {
@@ -183,10 +182,9 @@ namespace OblaLia.XMLLibrary
 
             
             //Writing description
-            foreach (KeyValuePair<object, string> description in
+            foreach (KeyValuePair<object, string> element in
                                                         propertyElements.Where(y => y.Key is string || y.Key.GetType().IsPrimitive || y.Key is Enum))
             {
-                var element = description;
                 if (element.Key.GetType().IsPrimitive && element.Key is IConvertible && !(element.Key is char || element.Key is long || element.Key is ulong))
                     writer.WriteAttributeString(element.Value, element.Key.GetType().ToString() + ":" + ((double)Convert.ChangeType(element.Key, typeof(double))).ToString(System.Globalization.CultureInfo.InvariantCulture));
                 else
@@ -194,12 +192,11 @@ namespace OblaLia.XMLLibrary
             }
 
             //Writing children
-            foreach (KeyValuePair<object, string> child in 
+            foreach (KeyValuePair<object, string> childPair in 
                                                         propertyElements.Where(y => (y.Key.GetType().IsClass && !(y.Key is string))
                                                                                    || (y.Key.GetType().IsValueType && !y.Key.GetType().IsPrimitive && !(y.Key is Enum))  
                                                                               ))
             {
-                var childPair = child;
                 if (childPair.Key is IExtendedXmlSerializable)
                 {
                     writer.WriteStartElement(childPair.Value);
@@ -223,7 +220,7 @@ namespace OblaLia.XMLLibrary
             if (Obj is System.Collections.IList)
             {
                 foreach (object item in (Obj as System.Collections.IList))
-                    Save(writer, item, CollectionElementAttribute, savedElements);
+                    Save(writer, item, CollectionElement, savedElements);
             }
 
             writer.WriteEndElement();
